@@ -10,7 +10,20 @@ namespace FaceBOTUpdater
         static Version Current;
         static Version Installed;
 
-        const string CURRENT_URL = "https://downloads.example/version/master/VERSION/CURRENT.txt";
+        static string SERVER
+        {
+            get
+            {
+                return Environment.GetEnvironmentVariable("FACEBOT_SERVER") ?? "https://downloads.example";
+            }
+        }
+        static string CURRENT_URL
+        {
+            get
+            {
+                return SERVER + "/version/master/VERSION/CURRENT.txt";
+            }
+        }
         public static string INSTALLED_VERSION_FILE
         {
             get
@@ -24,7 +37,7 @@ namespace FaceBOTUpdater
         {
             get
             {
-                return "https://downloads.example/version/raw/master/VERSION/" + Number + "/FaceBOT.zip";
+                return SERVER + "/version/raw/master/VERSION/" + Number + "/FaceBOT.zip";
             }
         }
         public string ChangelogUrl
