@@ -78,7 +78,6 @@ namespace FaceBOTUpdater
             }
             catch
             {
-                while (true) { };
             }
         }
 
