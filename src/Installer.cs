@@ -40,6 +40,8 @@ namespace FaceBOTUpdater
 
                 // Extract
                 var zip = ZipFile.OpenRead(zipPath);
+                if (Directory.Exists(toInstallVer.Path))
+                    Directory.Delete(toInstallVer.Path, true);
                 zip.ExtractToDirectory(DOCS);
 
                 // Copy Settings

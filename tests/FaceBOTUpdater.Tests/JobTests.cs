@@ -63,6 +63,17 @@ namespace FaceBOTUpdater.Tests
         }
 
         [Fact]
+        public void InstallsOverWhatAnEarlierAttemptLeft()
+        {
+            Directory.CreateDirectory(home + "/FaceBOT_1.0/Release");
+            Directory.CreateDirectory(home + "/FaceBOT_1.1/Release");
+            File.WriteAllText(home + "/FaceBOT_1.1/Release/FaceBOTGUI.exe", "partial");
+
+            Assert.Equal(0, Run("1.0"));
+            Assert.Equal("1.1", File.ReadAllText(home + "/FACEBOT_VER.txt"));
+        }
+
+        [Fact]
         public void StopsWhenUpToDate()
         {
             Assert.Equal(0, Run("1.1"));
