@@ -27,8 +27,7 @@ namespace FaceBOTUpdater
         {
             try
             {
-                Random rand = new Random();
-                string rnd = "?random=" + rand.Next();
+                string rnd = "?random=" + new Random().Next();
 
                 WebClient web = new WebClient();
 
