@@ -8,14 +8,14 @@ using Xunit;
 namespace FaceBOTUpdater.Tests
 {
     // Runs FaceBOTUpdater.exe as its users do, against stubs/serve 1.1, in a fresh home folder.
-    public class JobTests : IDisposable
+    public class UpdaterTests : IDisposable
     {
         const string SERVER = "http://127.0.0.1:8799";
         static readonly string BIN = AppDomain.CurrentDomain.BaseDirectory;
         readonly string home = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         readonly Process server;
 
-        public JobTests()
+        public UpdaterTests()
         {
             Directory.CreateDirectory(home);
             server = Process.Start(new ProcessStartInfo(BIN + "/../../../../../stubs/serve", "1.1 8799") { UseShellExecute = false });
